@@ -63,6 +63,8 @@ namespace FendeNo
             // Only the value 1 turns logging on.
             if (mLogEnable ==-1)
             {
+                // Off while the level is read, so a failure that logs doesn't read it again.
+                mLogEnable = 0;
                 mLogEnable = RegUtil.Get("LogLevel", 0);
             }
             if (mLogEnable == 1)

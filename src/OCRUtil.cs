@@ -92,7 +92,7 @@ namespace FendeNo
 
         public static async void AddLanguage()
         {
-            await Launcher.LaunchUriAsync(new Uri("ms-settings:regionlanguage"));
+            await Windows.System.Launcher.LaunchUriAsync(new Uri("ms-settings:regionlanguage"));
         }
 
         public static void RecognizeInit()

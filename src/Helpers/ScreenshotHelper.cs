@@ -117,6 +117,8 @@ namespace FendeNo.Helpers
                 
                 (monitors as List<MonitorInfo>).Clear();
                 monitors = null;
+                // Escape ends the capture while its overlays are open.
+                Win32Helper.InstallKeyBoardHook(null);
                 mCloseHandler = handler;
                 DataCollector.Instance.StartScreenshot();
             }
@@ -408,6 +410,9 @@ namespace FendeNo.Helpers
                 {
                     SharedProperties.Disposables.Pop().Dispose();
                 }
+                // Escape may be the caller: unhooking inside the hook's own callback would free the
+                // delegate while it runs, so the keyboard hook goes once this returns.
+                Application.Current.Dispatcher.BeginInvoke(new Action(Win32Helper.UninstallKeyBoardHook));
                 // The handler is cleared after it runs, so it fires once per capture.
                 mCloseHandler?.Invoke();
                 mCloseHandler = null;

@@ -131,7 +131,7 @@ namespace FendeNo.View
                     // Puts the previous language back so the "add" item never stays selected; an
                     // empty RemovedItems would throw here.
                     box.SelectedItem = e.RemovedItems[0];
-                    await Launcher.LaunchUriAsync(new Uri("ms-settings:regionlanguage"));
+                    await Windows.System.Launcher.LaunchUriAsync(new Uri("ms-settings:regionlanguage"));
                     DataCollector.Instance.OCRAddLanguage();
                 }
                 else

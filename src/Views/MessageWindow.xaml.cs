@@ -215,7 +215,7 @@ namespace FendeNo.Views
 				// For Network
 				SecurityIdentifier sidNetwork = new SecurityIdentifier(WellKnownSidType.NetworkSid, null);
 				pipeSecu.AddAccessRule(new PipeAccessRule(sidNetwork, PipeAccessRights.Read, AccessControlType.Deny));
-				_server = new NamedPipeServerStream(
+				_server = NamedPipeServerStreamAcl.Create(
 					"AIScreenshotPipe",
 					PipeDirection.InOut,
 					1,

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Evritra.VantageService.ApiUtilities;
 using FendeNo.Helpers;
 using FendeNo.Launcher;
 using FendeNo.Mvvm;
