@@ -8,23 +8,86 @@ using Xunit;
 
 namespace FendeNo.Tests
 {
+    /// <summary>
+    /// The selection rules on the primary monitor P of a desktop with L left of it.
+    /// </summary>
+    [Collection("Capture")]
     public class ScreenshotStateTests
     {
-        [Fact]
-        public void DragSelects()
+        private static readonly ReadOnlyRect P = Monitors.P;
+        private readonly ScreenshotState mState;
+
+        public ScreenshotStateTests()
         {
-            ScreenshotHelper.rectList = new List<ReadOnlyRect> { new ReadOnlyRect(-1920, 0, 1920, 1080), new ReadOnlyRect(0, 0, 1920, 1080) };
-            ScreenshotHelper.fullScreenRect = new ReadOnlyRect(-1920, 0, 3840, 1080);
+            Monitors.Use();
             ScreenshotHelper.SetWindowRender();
-            var state = new ScreenshotState(new ReadOnlyRect(0, 0, 1920, 1080), new RectDetector());
-            var shown = new List<(ReadOnlyRect, int, int, int, int, bool)>();
-            ScreenshotState.ShowToolBarHandler handler = (r, l, t, ri, b, s) => shown.Add((r, l, t, ri, b, s));
+            mState = new ScreenshotState(P, new RectDetector());
+        }
+
+        private List<(ReadOnlyRect, int, int, int, int, bool)> Drag(int fromX, int fromY, int toX, int toY)
+        {
+            var raised = new List<(ReadOnlyRect, int, int, int, int, bool)>();
+            ScreenshotState.ShowToolBarHandler handler = (phyRect, left, top, right, bottom, show) => raised.Add((phyRect, left, top, right, bottom, show));
             ScreenshotState.EShowToolBar += handler;
-            state.PushState(MouseMessage.LeftButtonDown, 100, 100);
-            state.PushState(MouseMessage.MouseMove, 300, 200);
-            state.PushState(MouseMessage.LeftButtonUp, 300, 200);
+            mState.PushState(MouseMessage.LeftButtonDown, fromX, fromY);
+            mState.PushState(MouseMessage.MouseMove, toX, toY);
+            mState.PushState(MouseMessage.LeftButtonUp, toX, toY);
             ScreenshotState.EShowToolBar -= handler;
-            Assert.Equal((new ReadOnlyRect(0, 0, 1920, 1080), 100, 100, 300, 200, true), shown[shown.Count - 1]);
+            return raised;
+        }
+
+        [Fact]
+        public void DragDrawsASelectionAndShowsTheToolbar()
+        {
+            var raised = Drag(100, 100, 300, 200);
+
+            Assert.Equal(2, raised.Count);
+            Assert.False(raised[0].Item6);
+            Assert.Equal((P, 100, 100, 300, 200, true), raised[1]);
+        }
+
+        [Fact]
+        public void DragInsideMovesTheSelectionAndKeepsItOnTheDesktop()
+        {
+            Drag(100, 100, 300, 200);
+
+            Assert.Equal((P, 100, 1340, 300, 1440, true), Drag(200, 150, 200, 1430)[1]);
+        }
+
+        [Fact]
+        public void DragOnAnEdgeResizesTheSelection()
+        {
+            Drag(100, 100, 300, 200);
+
+            Assert.Equal((P, 100, 100, 500, 200, true), Drag(300, 150, 500, 150)[1]);
+        }
+
+        [Fact]
+        public void RightClickDropsTheSelectionSoADragDrawsAnew()
+        {
+            Drag(100, 100, 300, 200);
+            bool? shown = null;
+            ScreenshotState.ShowToolBarHandler handler = (phyRect, left, top, right, bottom, show) => shown = show;
+            ScreenshotState.EShowToolBar += handler;
+            mState.PushState(MouseMessage.RightButtonUp, 50, 50);
+            ScreenshotState.EShowToolBar -= handler;
+
+            Assert.False(shown);
+            Assert.Equal((P, 600, 600, 700, 650, true), Drag(600, 600, 700, 650)[1]);
+        }
+
+        [Fact]
+        public void MessagesAreIgnoredWhileAToolbarActionRuns()
+        {
+            ScreenshotHelper.SetForbidden(true);
+            try
+            {
+                Assert.Empty(Drag(100, 100, 300, 200));
+            }
+            finally
+            {
+                ScreenshotHelper.SetForbidden(false);
+            }
         }
     }
 }
