@@ -81,7 +81,7 @@ namespace FendeNo.Tests
                 {
                     HttpListenerContext context = await listener.GetContextAsync();
                     string body = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
-                    var seen = (context.Request.RawUrl, context.Request.Headers["X-Token"], body);
+                    var seen = (Url: context.Request.RawUrl, Header: context.Request.Headers["X-Token"], Body: body);
                     context.Response.StatusCode = (int)status;
                     byte[] reply = Encoding.UTF8.GetBytes("reply");
                     await context.Response.OutputStream.WriteAsync(reply, 0, reply.Length);
@@ -90,7 +90,7 @@ namespace FendeNo.Tests
                 });
                 string result = await call("http://127.0.0.1:" + port + "/api");
                 var request = await served;
-                return (result, request.RawUrl, request.Item2, request.body);
+                return (result, request.Url, request.Header, request.Body);
             }
         }
 
