@@ -31,8 +31,6 @@ namespace FendeNo
             }
 
             base.OnExit(e);
-
-            ShutdownMode = ShutdownMode - 2;
         }
     }
 }

@@ -39,9 +39,12 @@ namespace FendeNo
             {
                 try
                 {
-                    // The Image loaded from the file is never disposed here, so the file can stay
-                    // locked while it lives.
-                    System.Windows.Forms.Clipboard.SetImage(System.Drawing.Image.FromFile(path));
+                    // SetImage copies the image onto the clipboard, so the file is released at
+                    // once.
+                    using (var image = System.Drawing.Image.FromFile(path))
+                    {
+                        System.Windows.Forms.Clipboard.SetImage(image);
+                    }
 
                     if (needNotify)
                     {

@@ -75,7 +75,7 @@ namespace FendeNo
                 // Trusted or LegacyTrusted; the first one that does not ends Main before any UI
                 // starts.
                 foreach (var file in Directory.EnumerateFiles(GetAssemblyDirectory(), "*", SearchOption.AllDirectories).
-                    Where(s => s.EndsWith(".dll")))
+                    Where(s => s.EndsWith(".dll", StringComparison.OrdinalIgnoreCase)))
                 {
                     status = FileValidator.GetTrustStatus(file);
                     if (!valid.Contains(status))

@@ -110,9 +110,9 @@ namespace FendeNo
                 urlStr += "?";
                 foreach (KeyValuePair<string, string> item in paramList)
                 {
-                    // Keys and values are not URL-encoded. For example, {a=1, b=2} turns "u" into
+                    // Keys and values are URL-encoded. For example, {a=1, b=2} turns "u" into
                     // "u?a=1&b=2" once the trailing '&' is trimmed.
-                    urlStr += string.Format("{0}={1}&", item.Key, item.Value);
+                    urlStr += string.Format("{0}={1}&", Uri.EscapeDataString(item.Key), Uri.EscapeDataString(item.Value ?? ""));
                 }
 
                 urlStr = urlStr.TrimEnd('&');

@@ -32,7 +32,7 @@ namespace FendeNo
                 {
                     using (StreamWriter sw = File.AppendText(mLogPath))
                     {
-                        sw.WriteLine(DateTime.Now.ToString("MM/dd hh:mm:ss:fff") + flag + "[" + tag + "]" + msg);
+                        sw.WriteLine(DateTime.Now.ToString("MM/dd HH:mm:ss:fff") + flag + "[" + tag + "]" + msg);
                         sw.Close();
                     }
 

@@ -176,9 +176,9 @@ namespace FendeNo
                 {
                     Logger.Debug(TAG, "Start MS Recognize");
                     StorageFile file = await StorageFile.GetFileFromPathAsync(path);
-                    IRandomAccessStream stream = await file.OpenAsync(FileAccessMode.Read);
+                    using IRandomAccessStream stream = await file.OpenAsync(FileAccessMode.Read);
                     BitmapDecoder decoder = await BitmapDecoder.CreateAsync(stream);
-                    SoftwareBitmap softwareBitmap = await decoder.GetSoftwareBitmapAsync();
+                    using SoftwareBitmap softwareBitmap = await decoder.GetSoftwareBitmapAsync();
                     OcrEngine ocrEngine = OcrEngine.TryCreateFromLanguage(language);
                     OcrResult ocrResult = await ocrEngine.RecognizeAsync(softwareBitmap);
 
@@ -206,10 +206,8 @@ namespace FendeNo
                         resultList.Add(item);
                     }
 
-                    // These are disposed only on success; if an await above throws, the exception
-                    // is logged and rethrown to the caller.
-                    softwareBitmap.Dispose();
-                    stream.Dispose();
+                    // The stream and bitmap are disposed on leaving, also when an await above
+                    // throws; the exception is logged and rethrown to the caller.
                     return resultList;
 
                 }

@@ -221,6 +221,7 @@ namespace FendeNo.Helpers
         {
             if (x < ScreenshotHelper.fullScreenRect.X)
             {
+                width -= ScreenshotHelper.fullScreenRect.X - x;
                 x = ScreenshotHelper.fullScreenRect.X;
             }
             else if (x > ScreenshotHelper.fullScreenRect.X + ScreenshotHelper.fullScreenRect.Width)
@@ -233,6 +234,7 @@ namespace FendeNo.Helpers
             }
             if (y < ScreenshotHelper.fullScreenRect.Y)
             {
+                height -= ScreenshotHelper.fullScreenRect.Y - y;
                 y = ScreenshotHelper.fullScreenRect.Y;
             }
             else if (y > ScreenshotHelper.fullScreenRect.Y + ScreenshotHelper.fullScreenRect.Height)
@@ -476,7 +478,7 @@ namespace FendeNo.Helpers
             int height = rect.Height;
             IntPtr hdcDest = NativeMethods.CreateCompatibleDC(dc);
             IntPtr hBitmap = NativeMethods.CreateCompatibleBitmap(dc, width, height);
-            NativeMethods.SelectObject(hdcDest, hBitmap);
+            IntPtr hOldBitmap = NativeMethods.SelectObject(hdcDest, hBitmap);
             NativeMethods.BitBlt(hdcDest, 0, 0, width, height, dc, rect.X, rect.Y,
                 NativeMethods.TernaryRasterOperations.SRCCOPY | NativeMethods.TernaryRasterOperations.CAPTUREBLT);
             
@@ -494,6 +496,9 @@ namespace FendeNo.Helpers
                 bitmapSource = null;
             }
             ScreenshotHelper.ScreenShotBmp = screenBitmap;
+            // A bitmap still selected into a DC can't be deleted, so the DC's own one goes back
+            // first.
+            NativeMethods.SelectObject(hdcDest, hOldBitmap);
             NativeMethods.DeleteObject(hBitmap);
             NativeMethods.DeleteDC(hdcDest);
             NativeMethods.DeleteDC(dc);

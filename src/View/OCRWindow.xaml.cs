@@ -147,10 +147,13 @@ namespace FendeNo.View
         /// </summary>
         private async void Extract(int langIndex)
         {
-            if (!string.IsNullOrEmpty(ScreenshotImage))
+            // With no OCR language the index is 0 and names none, so nothing is recognized.
+            if (!string.IsNullOrEmpty(ScreenshotImage) && langIndex < mOCRLanguages.Count)
             {
+                // Read before the await: closing the window meanwhile clears mOCRLanguages.
+                string culture = mOCRLanguages[langIndex].Culture.Name;
                 ExtractedText.Text = await OCRUtil.RecognizeAsync(ScreenshotImage, langIndex);
-                DataCollector.Instance.OCROCR(langIndex, mOCRLanguages[langIndex].Culture.Name);
+                DataCollector.Instance.OCROCR(langIndex, culture);
             }
         }
 

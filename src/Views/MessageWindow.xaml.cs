@@ -186,8 +186,8 @@ namespace FendeNo.Views
 			ServerDisposeSig.Set();
 		}
 		/// <summary>
-		/// Serves one client per pipe instance and re-creates the instance after each accepted
-		/// command. A client that fails the trust check or runs from another path ends the loop,
+		/// Serves one client per pipe instance and re-creates the instance after each command read,
+		/// right or not. A client that fails the trust check or runs from another path ends the loop,
 		/// and no further instance is created.
 		/// </summary>
 		private async void GetCmdFromPipeClient()
@@ -236,6 +236,7 @@ namespace FendeNo.Views
                 if (!GeneralUtil.IsExecutableTrusted(ExecPath))
 				{
 					Logger.Debug(TAG + " : GetCmdFromPipeClient", $", not trusted pipe client! " + ExecPath);
+					_server.Dispose();
 					return;
 				}
 				// String comparison here is ordinal and case-sensitive, so a path that differs
@@ -243,6 +244,7 @@ namespace FendeNo.Views
 				if (PipeClientOfficialPath != ExecPath)
 				{
 					Logger.Debug(TAG + " : GetCmdFromPipeClient", $", pipe client's exectable file path is not the official one! " + ExecPath + " != " + PipeClientOfficialPath);
+					_server.Dispose();
 					return;
 				}
 				// In message mode one read returns up to 20 bytes of the first message; only the
@@ -266,6 +268,7 @@ namespace FendeNo.Views
 					else
 					{
 						Logger.Debug(TAG + " : GetCmdFromPipeClient", $", data received is not right!");
+						CloseServer(_server);
 						return;
 					}
 				});

@@ -58,11 +58,6 @@ namespace FendeNo.Views
 			this.MouseLeftButtonUp -= ScreenshotHelper.Mouse_LeftUp;
 			this.MouseRightButtonDown -= ScreenshotHelper.Mouse_RightDown;
 			this.MouseRightButtonUp -= ScreenshotHelper.Mouse_RightUp;
-			this.MouseLeftButtonDown += ScreenshotHelper.Mouse_LeftDown;
-			this.MouseMove += ScreenshotHelper.Mouse_Move;
-			this.MouseLeftButtonUp += ScreenshotHelper.Mouse_LeftUp;
-			this.MouseRightButtonDown += ScreenshotHelper.Mouse_RightDown;
-			this.MouseRightButtonUp += ScreenshotHelper.Mouse_RightUp;
 		}
 
 		/// <summary>

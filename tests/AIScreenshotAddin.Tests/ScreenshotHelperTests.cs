@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using FendeNo.Common;
 using FendeNo.Helpers;
 using Xunit;
@@ -63,6 +64,17 @@ namespace FendeNo.Tests
             border = Monitors.L;
             ScreenshotHelper.BorderRect(ref border, -1800, 1200, 10, 10);
             Assert.Equal(Monitors.L, border);
+        }
+
+        [Fact]
+        public void ReviseRectCutsTheSelectionAtTheDesktopEdges()
+        {
+            // Save and copy crop with it: what lies left of or above the desktop is cut off.
+            object[] rect = { -2000f, -30f, 200f, 100f };
+
+            typeof(ScreenshotHelper).GetMethod("ReviseRect", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, rect);
+
+            Assert.Equal(new object[] { -1920f, 0f, 120f, 70f }, rect);
         }
 
         [Theory]
