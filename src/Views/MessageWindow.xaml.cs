@@ -236,7 +236,7 @@ namespace FendeNo.Views
                 if (!GeneralUtil.IsExecutableTrusted(ExecPath))
 				{
 					Logger.Debug(TAG + " : GetCmdFromPipeClient", $", not trusted pipe client! " + ExecPath);
-					_server.Dispose();
+					CloseServer(_server);
 					return;
 				}
 				// String comparison here is ordinal and case-sensitive, so a path that differs
@@ -244,7 +244,7 @@ namespace FendeNo.Views
 				if (PipeClientOfficialPath != ExecPath)
 				{
 					Logger.Debug(TAG + " : GetCmdFromPipeClient", $", pipe client's exectable file path is not the official one! " + ExecPath + " != " + PipeClientOfficialPath);
-					_server.Dispose();
+					CloseServer(_server);
 					return;
 				}
 				// In message mode one read returns up to 20 bytes of the first message; only the
