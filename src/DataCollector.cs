@@ -1,6 +1,5 @@
 using Lenovo.VantageService.Utilities;
 using Lenovo.VantageService.Utilities.TelemetryClient;
-using FendeNo;
 using System;
 using System.Reflection;
 using System.Threading;
@@ -117,7 +116,7 @@ namespace FendeNo
             EventReportOCR("Close", null);
         }
 
-        public void OCRMinmize()
+        public void OCRMinimize()
         {
             EventReportOCR("Minmize", null);
         }

@@ -17,9 +17,9 @@ namespace FendeNo
 
         private static string GetAssemblyDirectory()
         {
-            string assembltPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            Logger.Debug("GetAssemblyDirectory", " dll is in directory: " + assembltPath);
-            return assembltPath;
+            string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            Logger.Debug("GetAssemblyDirectory", " dll is in directory: " + assemblyPath);
+            return assemblyPath;
         }
 
         private static string ReadRegItem(string valueName)
@@ -96,10 +96,10 @@ namespace FendeNo
                     // Item1 false means the process lookup threw, and startup is abandoned rather
                     // than risk a second copy.
                     var instanceResult = GetRunningInstance();
-                    bool waitAtLeastOneSecond = instanceResult.Item1;
+                    bool lookupSucceeded = instanceResult.Item1;
                     System.Diagnostics.Process currentInstance = instanceResult.Item2;
 
-                    if (!waitAtLeastOneSecond)
+                    if (!lookupSucceeded)
                     {
                         return;
                     }
@@ -108,8 +108,7 @@ namespace FendeNo
                     {
                         // OnExplicitShutdown keeps the app alive after its windows close, until
                         // Shutdown is called.
-                        System.Windows.ShutdownMode disabled = System.Windows.ShutdownMode.OnExplicitShutdown;
-                        var app = new App(startupMode) { ShutdownMode = disabled };
+                        var app = new App(startupMode) { ShutdownMode = System.Windows.ShutdownMode.OnExplicitShutdown };
                         app.Run();
                     }
                     else

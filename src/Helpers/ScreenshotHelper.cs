@@ -251,7 +251,7 @@ namespace FendeNo.Helpers
         /// Moves a box of fixed size inside the desktop without resizing it, and the left and top
         /// edges win.
         /// </summary>
-        public static void PositionVerfiy(ref int x, ref int y, int width, int height)
+        public static void PositionVerify(ref int x, ref int y, int width, int height)
         {
             if (x < ScreenshotHelper.fullScreenRect.X)
             {
@@ -426,13 +426,13 @@ namespace FendeNo.Helpers
         {
             var source = Observable.Create<(MouseMessage Message, int X, int Y)>(o =>
             {
-                var liscener = Win32Helper.SubscribeMouseHook((message, info) =>
+                var listener = Win32Helper.SubscribeMouseHook((message, info) =>
                 {
                     var pos = Win32Helper.GetPhysicalMousePosition();
                     o.OnNext((message, pos.X, pos.Y));
                 });
 
-                return liscener;
+                return listener;
             });
             // Publish and Connect share one low-level hook among all view models. ObserveOn moves
             // subscriber work off the hook callback.

@@ -1,4 +1,3 @@
-using FendeNo;
 using FendeNo.Helpers;
 using FendeNo.Properties;
 using System;
@@ -24,7 +23,7 @@ namespace FendeNo.View
         /// </summary>
         private static OCRWindow Instance;
         private static readonly object mLocker = new object();
-        private static readonly string mSelectedLanuage = "OCRSelectedLanuage";
+        private static readonly string mSelectedLanguage = "OCRSelectedLanuage";
         private string ScreenshotImage = string.Empty;
         private double WindowWidth;
         private double WindowHeight;
@@ -90,7 +89,7 @@ namespace FendeNo.View
         /// </summary>
         private int GetSelectedIndex()
         {
-            int index = Settings.Get(mSelectedLanuage, 0);
+            int index = Settings.Get(mSelectedLanguage, 0);
             if (index >= mOCRLanguages.Count || index < 0)
             {
                 index = 0;
@@ -123,7 +122,7 @@ namespace FendeNo.View
                 Logger.Debug(TAG, string.Format("Language select to:{0}", index));
                 if (index >= 0 && index < mOCRLanguages.Count)
                 {
-                    Settings.Set(mSelectedLanuage, index);
+                    Settings.Set(mSelectedLanguage, index);
                     Extract(index);
                 }
                 else if (index == mOCRLanguages.Count)
@@ -160,7 +159,7 @@ namespace FendeNo.View
         private void Min_Click(object sender, RoutedEventArgs e)
         {
             WindowState = WindowState.Minimized;
-            DataCollector.Instance.OCRMinmize();
+            DataCollector.Instance.OCRMinimize();
         }
 
         private void Close_Click(object sender, RoutedEventArgs e)

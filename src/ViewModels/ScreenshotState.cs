@@ -133,7 +133,7 @@ namespace FendeNo.ViewModels
             {
                 int left = mPressRect.X + x - mPressX;
                 int top = mPressRect.Y + y - mPressY;
-                ScreenshotHelper.PositionVerfiy(ref left, ref top, mPressRect.Width, mPressRect.Height);
+                ScreenshotHelper.PositionVerify(ref left, ref top, mPressRect.Width, mPressRect.Height);
                 Rect.Update(left, top, mPressRect.Width, mPressRect.Height);
             }
             else

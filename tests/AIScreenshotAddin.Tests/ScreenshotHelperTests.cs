@@ -43,9 +43,9 @@ namespace FendeNo.Tests
         [Theory]
         [InlineData(-2000, 1400, -1920, 1340)]
         [InlineData(2500, -5, 2460, 0)]
-        public void PositionVerfiyKeepsTheBoxOnTheDesktop(int x, int y, int expectedX, int expectedY)
+        public void PositionVerifyKeepsTheBoxOnTheDesktop(int x, int y, int expectedX, int expectedY)
         {
-            ScreenshotHelper.PositionVerfiy(ref x, ref y, 100, 100);
+            ScreenshotHelper.PositionVerify(ref x, ref y, 100, 100);
 
             Assert.Equal((expectedX, expectedY), (x, y));
         }
