@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Reactive.Disposables;
 using System.Runtime.InteropServices;
-using FendeNo.Helpers;
 using FendeNo.Interop;
 
 namespace FendeNo.Helpers
@@ -13,7 +12,7 @@ namespace FendeNo.Helpers
         private const string TAG = "Win32Helper";
         public static GCHandle mGcKeyBoardHandle;
         public static IntPtr mKeyBoardHookId;
-        public static int WM_ESCAPE = 0x001B;
+        public static int VK_ESCAPE = 0x001B;
         public static IDisposable SubscribeMouseHook(Action<MouseMessage, NativeMethods.MOUSEHOOKSTRUCT> callback)
         {
             // The GCHandle keeps the delegate alive while native code holds a pointer to it.
@@ -63,7 +62,7 @@ namespace FendeNo.Helpers
 
         public static void InstallKeyBoardHook(Action<MouseMessage, NativeMethods.MOUSEHOOKSTRUCT> callback)
         {
-            mGcKeyBoardHandle = GCHandle.Alloc((NativeMethods.HookProc)WndProc);
+            mGcKeyBoardHandle = GCHandle.Alloc((NativeMethods.HookProc)KeyBoardHookProc);
 
             mKeyBoardHookId = NativeMethods.SetWindowsHookEx(
                     NativeMethods.HookType.WH_KEYBOARD_LL,
@@ -79,15 +78,15 @@ namespace FendeNo.Helpers
             }
         }
 
-        public static IntPtr WndProc(int nCode, IntPtr wParam, IntPtr lParam)
+        public static IntPtr KeyBoardHookProc(int nCode, IntPtr wParam, IntPtr lParam)
         {
             if (nCode >= 0)
             {
                 NativeMethods.KEYBOARDHOOKSTRUCT keyBoardData =
                        (NativeMethods.KEYBOARDHOOKSTRUCT)Marshal.PtrToStructure(lParam, typeof(NativeMethods.KEYBOARDHOOKSTRUCT));
-                // Any process's key press matching WM_ESCAPE closes every overlay, because this is
+                // Any process's key press matching VK_ESCAPE closes every overlay, because this is
                 // a global low-level hook.
-                if (keyBoardData.vkCode == WM_ESCAPE)
+                if (keyBoardData.vkCode == VK_ESCAPE)
                 {
                     ScreenshotHelper.CloseAllScreenShotWindow();
                 }
