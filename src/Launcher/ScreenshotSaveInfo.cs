@@ -20,7 +20,7 @@ namespace FendeNo.Launcher
         {
             if (useDefaultName)
             {
-                return FileUtil.GetTmpFolder() + @"\" + Lib.GetResourceValue("DefaultSaveName");
+                return FileUtil.GetTmpFolder() + @"\" + Strings.GetResourceValue("DefaultSaveName");
             }
             return fileName;
         }

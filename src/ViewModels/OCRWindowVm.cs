@@ -10,7 +10,7 @@ namespace FendeNo.ViewModels
         /// <summary>
         /// Until set, the image path is the default file name in the temporary folder.
         /// </summary>
-        private String _ocrBmp = FileUtil.GetTmpFolder() + @"\" + Views.Lib.GetResourceValue("DefaultSaveName");
+        private String _ocrBmp = FileUtil.GetTmpFolder() + @"\" + Views.Strings.GetResourceValue("DefaultSaveName");
         public String ocrBmp 
         {
             get { return _ocrBmp; }

@@ -16,7 +16,7 @@ namespace FendeNo.Views
 	/// </summary>
 	public partial class ScreenshotWindow : Window
 	{
-		private readonly string TAG = "ScreenshotWindow";
+		private static readonly string TAG = "ScreenshotWindow";
 		ScreenshotWindowViewModel DataModel;
 		Toolbar _toolbar;
 		/// <summary>
@@ -135,13 +135,13 @@ namespace FendeNo.Views
 			ScreenshotHelper.CloneScreenShot(rect_x, rect_y, rect_width, rect_height);
 		}
 
-		void Toolbar_ESaveSnapshotHandler(ScreenshotSaveInfo fileName)
+		void Toolbar_ESaveSnapshotHandler(ScreenshotSaveInfo saveInfo)
 		{
 			if (toolBar.Visibility != Visibility.Visible)
 			{
 				return;
 			}
-			DoSaveBmp(fileName);
+			DoSaveBmp(saveInfo);
 		}
 		/// <summary>
 		/// Raised on every screenshot window. Only the window whose physical screen rect equals
@@ -168,7 +168,7 @@ namespace FendeNo.Views
 						{
 							// Gap between the selection border and the toolbar, e.g. 7.5 at ScaleY
 							// 1.5.
-							double thiness = 5 * DataModel.MonitorInfo.ScaleY;
+							double gap = 5 * DataModel.MonitorInfo.ScaleY;
 
 							//if forget to save, this value will be used in drag,
 							rect_x = left;
@@ -191,11 +191,11 @@ namespace FendeNo.Views
 							if (DataModel.MonitorInfo.PhysicalScreenRect.Contains(right, bottom))
 							{
 								marginLeft = r2 - toolBar.Width;
-								marginTop = t2 + thiness;
+								marginTop = t2 + gap;
 								Logger.Debug(TAG, "rb x:" + marginLeft.ToString() + " y:" + marginTop.ToString());
 								if (marginTop + toolBar.Height > DataModel.MonitorInfo.WpfAxisScreenRect.Y + DataModel.MonitorInfo.WpfAxisScreenRect.Height)
 								{
-									marginTop = t2 - DataModel.MonitorInfo.WpfAxisScreenRect.Y - toolBar.Height - thiness;
+									marginTop = t2 - DataModel.MonitorInfo.WpfAxisScreenRect.Y - toolBar.Height - gap;
 									marginLeft -= ScreenshotHelper.GetPenThickness();
 								}
 								// If right-aligning pushes it past the left edge, align it with
@@ -213,11 +213,11 @@ namespace FendeNo.Views
 							else if (DataModel.MonitorInfo.PhysicalScreenRect.Contains(left, bottom))
 							{
 								marginLeft = r1;
-								marginTop = t2 + thiness;
+								marginTop = t2 + gap;
 								Logger.Debug(TAG, "lb x:" + marginLeft.ToString() + " y:" + marginTop.ToString());
 								if (marginTop + toolBar.Height > DataModel.MonitorInfo.WpfAxisScreenRect.Y + DataModel.MonitorInfo.WpfAxisScreenRect.Height)
 								{
-									marginTop = t2 - DataModel.MonitorInfo.WpfAxisScreenRect.Y - toolBar.Height - thiness;
+									marginTop = t2 - DataModel.MonitorInfo.WpfAxisScreenRect.Y - toolBar.Height - gap;
 									marginLeft += ScreenshotHelper.GetPenThickness();
 								}
 								// Keeps the toolbar's right edge within the screen.
@@ -234,11 +234,11 @@ namespace FendeNo.Views
 							else if (DataModel.MonitorInfo.PhysicalScreenRect.Contains(right, top))
 							{
 								marginLeft = r2 - toolBar.Width;
-								marginTop = t1 - toolBar.Height - thiness;
+								marginTop = t1 - toolBar.Height - gap;
 								Logger.Debug(TAG, "rt x:" + marginLeft.ToString() + " y:" + marginTop.ToString());
 								if (marginTop < DataModel.MonitorInfo.WpfAxisScreenRect.Y)
 								{
-									marginTop = t1 + thiness;
+									marginTop = t1 + gap;
 									marginLeft -= ScreenshotHelper.GetPenThickness();
 								}
 								if (marginLeft < 0)
@@ -254,11 +254,11 @@ namespace FendeNo.Views
 							else if (DataModel.MonitorInfo.PhysicalScreenRect.Contains(left, top))
 							{
 								marginLeft = r1;
-								marginTop = t1 - toolBar.Height - thiness;
+								marginTop = t1 - toolBar.Height - gap;
 								Logger.Debug(TAG, "lt x:" + marginLeft.ToString() + " y:" + marginTop.ToString());
 								if (marginTop < DataModel.MonitorInfo.WpfAxisScreenRect.Y)
 								{
-									marginTop = t1 + thiness;
+									marginTop = t1 + gap;
 									marginLeft += ScreenshotHelper.GetPenThickness();
 								}
 								if (marginLeft + toolBar.Width > DataModel.MonitorInfo.WpfAxisScreenRect.X + DataModel.MonitorInfo.WpfAxisScreenRect.Width)
@@ -363,7 +363,7 @@ namespace FendeNo.Views
 		/// Same size rule as the copy handler. rect_* stay in physical pixels as stored by the
 		/// toolbar handler.
 		/// </summary>
-		public void DoSaveBmp(ScreenshotSaveInfo fileName)
+		public void DoSaveBmp(ScreenshotSaveInfo saveInfo)
 		{
 			if (rect_width == 0 && rect_height != 0)
 			{
@@ -377,7 +377,7 @@ namespace FendeNo.Views
 			{
 				return;
 			}
-			ScreenshotHelper.SaveScreenShot(rect_x, rect_y, rect_width, rect_height, fileName);
+			ScreenshotHelper.SaveScreenShot(rect_x, rect_y, rect_width, rect_height, saveInfo);
 		}
 	}
 }

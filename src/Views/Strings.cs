@@ -5,7 +5,7 @@ namespace FendeNo.Views
 	/// <summary>
 	/// Looks up a localized string by key; null when the key is not found.
 	/// </summary>
-	internal class Lib
+	internal class Strings
     {
         public static string GetResourceValue(string key)
         {

@@ -8,7 +8,6 @@ using FendeNo.Mvvm;
 using FendeNo.ViewModels;
 using FendeNo.View;
 using Microsoft.Win32;
-using FendeNo.Views;
 using Windows.Storage;
 using Windows.System;
 using Windows.Foundation;
@@ -56,7 +55,7 @@ namespace FendeNo.Views
         public static event MouseInToolbarEvent EMouseInToolbarEvent;
 
         public static event SaveSnapshotHandler ESaveSnapshotHandler;
-        public delegate void SaveSnapshotHandler(ScreenshotSaveInfo fileName);
+        public delegate void SaveSnapshotHandler(ScreenshotSaveInfo saveInfo);
 
         public delegate void CopyToClipBoard();
         public static event CopyToClipBoard ECopyToClipBoard;
@@ -79,8 +78,8 @@ namespace FendeNo.Views
             var file = await StorageFile.GetFileFromPathAsync(ScreenshotImage);
             var token = SharedStorageAccessManager.AddFile(file);
             String uri = "ms-screensketch:edit?source=MyApp&isTemporary=false&sharedAccessToken=" + token;
-            bool lr = await Windows.System.Launcher.LaunchUriAsync(new Uri(uri));
-            Logger.Debug(TAG, "LoadSnippingTool:" + lr);
+            bool launched = await Windows.System.Launcher.LaunchUriAsync(new Uri(uri));
+            Logger.Debug(TAG, "LoadSnippingTool:" + launched);
         }
 
         private void EditButton_Click(object sender, RoutedEventArgs e)
@@ -147,7 +146,7 @@ namespace FendeNo.Views
 
             SaveFileDialog dialog = new SaveFileDialog();
             // The time part has no colons, which Windows file names do not allow.
-            dialog.FileName = Lib.GetResourceValue("DefaultSaveNamePrefix") + string.Format("{0:yyyy-MM-dd HHmmss}", DateTime.Now.ToLocalTime());
+            dialog.FileName = Strings.GetResourceValue("DefaultSaveNamePrefix") + string.Format("{0:yyyy-MM-dd HHmmss}", DateTime.Now.ToLocalTime());
             dialog.DefaultExt = ".png";
             dialog.Filter = "PNG(*.png)|*.png|BMP(*.bmp)|*.bmp|JPG(*.jpg;*.jpeg)|*.jpg;*.jpeg";
             bool? result = dialog.ShowDialog();
