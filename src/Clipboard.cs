@@ -86,11 +86,9 @@ namespace FendeNo
             var textTemplate = ToastNotificationManager.GetTemplateContent(ToastTemplateType.ToastText02);
 
             var textNodes = textTemplate.GetElementsByTagName("text");
-            var hdrTxt = Resources.OCR_Copied;
-            textNodes[0].AppendChild(textTemplate.CreateTextNode(hdrTxt));
+            textNodes[0].AppendChild(textTemplate.CreateTextNode(Resources.OCR_Copied));
 
-            var toastContent = Resources.SS_Copied;
-            textNodes[1].AppendChild(textTemplate.CreateTextNode(toastContent));
+            textNodes[1].AppendChild(textTemplate.CreateTextNode(Resources.SS_Copied));
 
             var toast = new ToastNotification(textTemplate);
             ToastNotificationManager.CreateToastNotifier(Resources.AppTitle).Show(toast);

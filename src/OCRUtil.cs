@@ -214,7 +214,6 @@ namespace FendeNo
                 else
                 {
                     Logger.Error(TAG, "MS Recognize not support language");
-                    language = null;
                 }
             }
             catch (Exception e)

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics.CodeAnalysis;
 using System.Windows.Data;
 using System.Windows.Input;
 using FendeNo.Common;
@@ -10,12 +9,7 @@ namespace FendeNo.Converters
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            PointOrientation? pointOrientation;
-            if (value is PointOrientation)
-            {
-                pointOrientation = (PointOrientation)value;
-            }
-            else
+            if (!(value is PointOrientation pointOrientation))
             {
                 return Binding.DoNothing;
             }

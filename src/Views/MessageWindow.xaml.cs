@@ -85,7 +85,6 @@ namespace FendeNo.Views
 			string pipeClientExePath = "";   // 管道客户端进程的全路径
 			try
 			{
-				IntPtr ptr = pipe.SafePipeHandle.DangerousGetHandle();
 				if (GetNamedPipeClientProcessId(pipe.SafePipeHandle.DangerousGetHandle(), out int clientProcessId))  // 获取管道客户端进程ID
 				{
 					pipeClientExePath = GeneralUtil.GetPathToApp((uint)clientProcessId);    // 通过进程ID获取管道客户端进程的全路径
