@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using FendeNo.Common;
 using FendeNo.Detection;
@@ -225,7 +224,6 @@ namespace FendeNo.ViewModels
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void EndCapture()
         {
             Logger.Debug(TAG, "EndCapture by right click");
